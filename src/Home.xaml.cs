@@ -42,6 +42,7 @@ namespace XamlIconViewer
 			// entry.
 			InitFilesLibrary();
 			LoadLastOpenedLibraries();
+			LoadLastOpenedDictionaries();
 			InitializeComponent();
 			System.Windows.WindowState ws = Properties.Settings.Default.WindowState;
 
@@ -364,6 +365,8 @@ namespace XamlIconViewer
 				fs.Close();
 			}
 
+			if (isSaved)
+				dic.SetIsModified(false);
 			return isSaved;
 		}
 
@@ -417,9 +420,10 @@ namespace XamlIconViewer
 						dictionaryListDirty = true;
 						return;
 					case MessageBoxResult.Yes:
-						// The dictionary is removed even when the save returns false or the user
-						// cancels the file dialog.
-						SaveDictionary(dic);
+						// The dictionary stays open when the save fails or the user cancels the
+						// file dialog.
+						if (!SaveDictionary(dic))
+							return;
 						DictionaryList.Remove(dic);
 						dictionaryListDirty = true;
 						return;

@@ -63,7 +63,7 @@ namespace XamlIconViewer.DL
         foreach (string name in names)
         {
           // Names starting with a dot are skipped.
-          if (name.StartsWith("."))
+          if (Path.GetFileName(name).StartsWith("."))
             continue;
 
           DirectoryInfo dInfo = new DirectoryInfo(name);

@@ -111,6 +111,9 @@ namespace XamlIconViewer.DragDrop
 
         private void OnLocationChanged()
         {
+            AdornerLayer layer = VisualTreeHelper.GetParent(this) as AdornerLayer;
+            if (layer != null)
+                layer.Update(AdornedElement);
         }
     }
 }
