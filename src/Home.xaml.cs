@@ -344,10 +344,9 @@ namespace XamlIconViewer
 					return false;
 				dic.FileName = dlg.FileName;
 			}
-			// File.Create truncates any existing file before the write is tried, so a failed save
-			// leaves it empty or partial. Errors from the write are swallowed and reported only
-			// through the return value.
-			FileStream fs = File.Create(dic.FileName);
+			// The dictionary is written to memory first, so a failed save leaves an existing file
+			// as it was; the user is told when it fails.
+			MemoryStream fs = new MemoryStream();
 			XmlWriterSettings settings = new XmlWriterSettings();
 			settings.Indent = true;
 			XmlWriter writer = XmlWriter.Create(fs, settings);
@@ -356,9 +355,12 @@ namespace XamlIconViewer
 			try
 			{
 				isSaved = SaveDictionary(dic, writer);
+				if (isSaved)
+					File.WriteAllBytes(dic.FileName, fs.ToArray());
 			}
 			catch
 			{
+				isSaved = false;
 			}
 			finally
 			{
@@ -367,6 +369,8 @@ namespace XamlIconViewer
 
 			if (isSaved)
 				dic.SetIsModified(false);
+			else
+				MessageBox.Show(this, string.Format("Can not save dictionary '{0}'", dic.Name));
 			return isSaved;
 		}
 
@@ -962,8 +966,8 @@ namespace XamlIconViewer
 			if (save)
 			{
 				// Yes saves every dictionary, not only the modified ones, and a dictionary with no
-				// file name opens a save dialog. Cancel keeps the window open and skips saving the
-				// settings.
+				// file name opens a save dialog. Cancel, or a modified dictionary that isn't saved,
+				// keeps the window open and skips saving the settings.
 				MessageBoxResult res = MessageBox.Show(this, "Save modified dictionaries?", "Confirm", MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
 				switch (res)
 				{
@@ -972,7 +976,11 @@ namespace XamlIconViewer
 					case MessageBoxResult.Yes:
 						foreach (DictionaryItem item in DictionaryList)
 						{
-							SaveDictionary(item);
+							if (!SaveDictionary(item) && item.ShouldSave())
+							{
+								e.Cancel = true;
+								return;
+							}
 						}
 						break;
 					case MessageBoxResult.Cancel:

@@ -20,9 +20,12 @@ namespace XamlIconViewer.Tests
       File.WriteAllText(Path.Combine(root, "broken.xaml"), "<Canvas");
 
       LibraryItem library = new LibraryItem(root);
+      // A caller that waits on the event right away waits for the listing.
+      Assert.False(library.FolderLoadingEvent.WaitOne(0));
       ObservableCollection<ResourceItem> icons = library.Resources;
       TestTree.PumpUntil(() => icons.Count >= 3 && library.Folders.Count > 0 && library.Folders[0].Folders.Count > 0);
 
+      Assert.True(library.FolderLoadingEvent.WaitOne(0));
       Assert.Equal(new[] { "Sub" }, library.Folders.Select(f => f.Name));
       Assert.Equal(new[] { "ArrowLeft", "Circle", "Star" }, icons.Select(i => i.Name).OrderBy(n => n));
       ResourceItem arrow = icons.First(i => i.Name == "ArrowLeft");
@@ -42,6 +45,13 @@ namespace XamlIconViewer.Tests
       library.Dispose();
       Assert.Empty(library.Folders);
       Assert.Empty(library.Resources);
+
+      // A folder closed before its icons are listed stays out of the search.
+      LibraryItem closed = new LibraryItem(root);
+      closed.ResourcesNeeded();
+      closed.Dispose();
+      TestTree.PumpUntil(() => SearchManager.Default.NotifyList.Count > 0, 2);
+      Assert.Empty(SearchManager.Default.NotifyList);
     }
   }
 }

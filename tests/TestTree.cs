@@ -38,11 +38,11 @@ namespace XamlIconViewer.Tests
     }
 
     /// <summary>
-    /// Runs the dispatcher's callbacks until done holds or ten seconds pass.
+    /// Runs the dispatcher's callbacks until done holds or the seconds pass.
     /// </summary>
-    public static void PumpUntil(Func<bool> done)
+    public static void PumpUntil(Func<bool> done, int seconds = 10)
     {
-      DateTime end = DateTime.Now.AddSeconds(10);
+      DateTime end = DateTime.Now.AddSeconds(seconds);
       while (!done() && DateTime.Now < end)
       {
         DispatcherFrame frame = new DispatcherFrame();

@@ -83,9 +83,11 @@ namespace XamlIconViewer.DL
         folderLoadingEvent.Set();
       };
 
+      // Reset before the work is queued, so a wait that starts right after the constructor lasts
+      // until the subfolders are in.
+      folderLoadingEvent.Reset();
       ThreadPool.QueueUserWorkItem(delegate
       {
-        folderLoadingEvent.Reset();
         string[] names = null;
 
         try
@@ -138,6 +140,10 @@ namespace XamlIconViewer.DL
 
       Callback<string[]> callback = delegate(string[] names)
       {
+        // A folder disposed before the files are listed is not registered with search again.
+        if (Disposed)
+          return;
+
         resources.Clear();
         if (names != null && names.Length > 0)
         {
