@@ -191,11 +191,11 @@ namespace XamlIconViewer
 			get { return Home._removeSearchCommand; }
 		}
 
-		static RoutedCommand _selectAllSearchCommand = new RoutedCommand();
+		static RoutedCommand _selectAllCommand = new RoutedCommand();
 
 		public static RoutedCommand SelectAllCommand
 		{
-			get { return Home._selectAllSearchCommand; }
+			get { return Home._selectAllCommand; }
 		}
 
 		static RoutedCommand _copySelectedCommand = new RoutedCommand();
@@ -346,17 +346,17 @@ namespace XamlIconViewer
 			}
 			// The dictionary is written to memory first, so a failed save leaves an existing file
 			// as it was; the user is told when it fails.
-			MemoryStream fs = new MemoryStream();
+			MemoryStream stream = new MemoryStream();
 			XmlWriterSettings settings = new XmlWriterSettings();
 			settings.Indent = true;
-			XmlWriter writer = XmlWriter.Create(fs, settings);
+			XmlWriter writer = XmlWriter.Create(stream, settings);
 			bool isSaved = false;
 			
 			try
 			{
 				isSaved = SaveDictionary(dic, writer);
 				if (isSaved)
-					File.WriteAllBytes(dic.FileName, fs.ToArray());
+					File.WriteAllBytes(dic.FileName, stream.ToArray());
 			}
 			catch
 			{
@@ -364,7 +364,7 @@ namespace XamlIconViewer
 			}
 			finally
 			{
-				fs.Close();
+				stream.Close();
 			}
 
 			if (isSaved)
@@ -455,9 +455,9 @@ namespace XamlIconViewer
 			NodeItem item = SelectedNavigationItem;
 			if (!(item is SearchItem))
 				return;
-			SearchItem dic = item as SearchItem;
-			dic.Dispose();
-			SearchList.Remove(dic);
+			SearchItem search = item as SearchItem;
+			search.Dispose();
+			SearchList.Remove(search);
 			if (SearchList.Count == 0)
 				SearchManager.Default.Disable();
 		}
