@@ -269,11 +269,7 @@ namespace XamlIconViewer
 			if (item == null)
 				return;
 
-			LibraryItem library = null; 
-
-			// Casting to FolderItem turns a selected LibraryItem into null unless LibraryItem
-			// derives from FolderItem, so only folder nodes reach GetFolderOwner here.
-			library = GetFolderOwner(item as FolderItem);
+			LibraryItem library = GetFolderOwner(item);
 
 			if (library == null)
 				return;
@@ -1206,8 +1202,7 @@ namespace XamlIconViewer
 
 		private DictionaryItem OpenDictionary(string fileName)
 		{
-			DictionaryItem res = Utils.LoadDictionary(fileName);
-			return res;
+			return Utils.LoadDictionary(fileName);
 		}
 
 		/// <summary>

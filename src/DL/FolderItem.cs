@@ -161,11 +161,9 @@ namespace XamlIconViewer.DL
           names = Directory.GetFiles(folderName, "*.xaml");
         }
         catch { }
-        // The cast keeps the array as the single callback argument instead of spreading it over
-        // the params array.
         Dispatcher.BeginInvoke(
           DispatcherPriority.ApplicationIdle,
-          callback, (object)names);
+          callback, names);
       });
     }
 
