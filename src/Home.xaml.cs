@@ -858,9 +858,9 @@ namespace XamlIconViewer
 		private void MenuItem_SubmenuOpened(object sender, RoutedEventArgs e)
 		{
 			NodeItem item = SelectedNavigationItem;
-			bool b = ((item is FolderItem) || (item is SearchItem)) && MediaHasSelection();
-			miSendTo.IsEnabled = b;
-			miSendTo2.IsEnabled = b;
+			bool canSend = ((item is FolderItem) || (item is SearchItem)) && MediaHasSelection();
+			miSendTo.IsEnabled = canSend;
+			miSendTo2.IsEnabled = canSend;
 			// The Send To submenus are rebuilt only when the dictionary list changed. Each menu
 			// gets its own MenuItem instances, because one element cannot sit in two parents.
 			if (dictionaryListDirty)

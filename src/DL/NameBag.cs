@@ -71,15 +71,15 @@ namespace XamlIconViewer.DL
     List<T> list = new List<T>();
 
     T lastChecked = null;
-    public T Get(string fileName)
+    public T Get(string name)
     {
-      if(lastChecked != null && lastChecked.Name.Equals(fileName))
+      if(lastChecked != null && lastChecked.Name.Equals(name))
         return lastChecked;
 
       foreach (T item in list)
       {
         // Comparison is case-sensitive, so paths differing only in case get separate entries.
-        if (item.Name.Equals(fileName))
+        if (item.Name.Equals(name))
         {
           lastChecked = item;
           return item;
@@ -87,7 +87,7 @@ namespace XamlIconViewer.DL
       }
 
       T newItem = new T();
-      newItem.SetName(fileName);
+      newItem.SetName(name);
       list.Add(newItem);
 
       lastChecked = newItem;
